@@ -1,0 +1,831 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Web.SessionState;
+using System.Web.UI.WebControls;
+using FT;
+using FT.GenericBL;
+using FT.iNetNet;
+using FT.PGBL;
+using PGRMS;
+
+public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage, IRequiresSessionState
+{
+    protected void btnWDSubmit_Click(object sender, EventArgs e)
+    {
+        try
+        {
+            double dbAvailBalance = Convert.ToDouble(lblWDBalance.Text);
+            double dbWDAmount = Convert.ToDouble(txtWDAmount.Text);
+            
+            if (dbWDAmount == 0)
+            {
+                lblMessage.Style.Add("color", "red");
+                lblMessage.Text = "Please enter Amount greater than 0";
+                return;
+            }
+
+            if (dbWDAmount > dbAvailBalance)
+            {
+                lblMessage.Style.Add("color", "red");
+                lblMessage.Text = MsgManager.GetMsgCodeValue("PG12").ToString();
+                txtAllocAmount.Focus();
+                return;
+            }
+
+
+            #region "-- Added to check product cut off time validation --"
+            if (PGConfigManager.PRODUCTWISE_FUND_WITHDRAWAL_CUTOFF == "ON")
+            {
+                DataView dv = ((DataTable)Session["ProductBalance"]).DefaultView;
+                dv.RowFilter = "ProductId in ('" + ddlWDFrom.SelectedValue.ToString() + "')";
+                if (dv != null && dv.ToTable().Rows.Count > 0)
+                {
+
+                    string _cutOffTime = Convert.ToString(dv.ToTable().Rows[0]["CutOffTime"]);
+
+                    if (ValidateCutOffTime(_cutOffTime))
+                    {
+                        lblMessage.Style.Add("color", "red");
+                        lblMessage.Text = string.Format(MsgManager.GetMsgCodeValue("PG09"), _cutOffTime);
+                        return;
+                    }
+                }
+            }
+            #endregion
+
+
+            OMSFundAllocation = new clsPGFundAllocation();
+
+            if (objUser == null)
+            {
+                objUser = SessionManager.GetLoggedinUser;
+            }
+
+            if ((ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == null) || (ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == "OFF"))
+            {
+                if (OMSFundAllocation.GetManagerStatus(objUser.UserInfo.WEBADMINConString, hManagerIP.Value.Trim()) != "0")
+                {
+                    lblMessage.Style.Add("color", "red");
+                    lblMessage.Text = "NetNet Service is not running. Please contact administrator";
+                    ddlWDFrom.SelectedIndex = 0;
+                    return;
+                }
+
+            }
+
+            if (dbWDAmount > dbAvailBalance)
+            {
+                FundWithdrawalReqPriorityWise();
+                ddlWDFrom.SelectedIndex = 0;
+                return;
+            }
+
+            string strQuery = "";
+            int intProductCode = 12;
+
+
+            if (objUser == null)
+            { objUser = SessionManager.GetLoggedinUser; }
+
+
+            SqlConnection myConnection = new SqlConnection();
+            SqlCommand myCommand = new SqlCommand();
+            SqlTransaction myTransaction = null;
+
+            if (objUser.OdinUser)
+            {
+                myConnection.ConnectionString = objUser.UserInfo.OMConString;
+                myConnection.Open();
+                myTransaction = myConnection.BeginTransaction();
+                myCommand.Connection = myConnection;
+                myCommand.CommandTimeout = 0;
+                myCommand.Transaction = myTransaction;
+            }
+
+            SqlConnection myConnectionPG = new SqlConnection();
+            SqlCommand myCommandPG = new SqlCommand();
+
+            myConnectionPG.ConnectionString = objUser.UserInfo.PGWDBConString;
+            myConnectionPG.Open();
+            SqlTransaction myTransactionPG = myConnectionPG.BeginTransaction();
+            myCommandPG.Connection = myConnectionPG;
+            myCommandPG.CommandTimeout = 0;
+            myCommandPG.Transaction = myTransactionPG;
+
+
+            try
+            {
+                int intRecordAffected = 0;
+                string strErrorDesc = "";
+
+                strQuery = "Exec stp_GetUniqueID " + intProductCode + " ";
+                myCommandPG.CommandType = CommandType.Text;
+                myCommandPG.CommandText = strQuery;
+                object ob = myCommandPG.ExecuteScalar();
+                string Uniqueid = ob.ToString();
+
+                strQuery = "Exec stp_GetManagerDealerID '" + EscapeSqlLiteral(hManagerIP.Value) + "' ";
+                string strConnectionString = objUser.UserInfo.WEBADMINConString;
+                GenericDBManipulation.DataFetcher df = new GenericDBManipulation.DataFetcher(strConnectionString);
+                object o = df.ExecuteScalar(strQuery, ref intRecordAffected, ref strErrorDesc);
+                string DealerId = string.Empty;
+                if (o != null)
+                {
+                    DealerId = o.ToString();
+                }
+                df.CloseConnection();
+
+                int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue.ToString());
+                dbWDAmount = dbWDAmount * 100;
+                double fundWDAmount = 0;
+                fundWDAmount = -1 * dbWDAmount;
+                bool blnResponse = false;
+
+
+                #region Product Wise Periodicity - Fund Allocation and Withdrawal
+                //**Fund Deallocation
+                GenericDBManipulation.DataFetcher dfgwdb = new GenericDBManipulation.DataFetcher(GenericConfigManager.PG_CONN_STRING);
+                strQuery = "Exec stp_GetMappedPeriodicity " + Convert.ToInt32(ddlWDFrom.SelectedValue) + " , '" + objUser.ManagerVersion.Trim() + "'";
+                DataSet dsGW = dfgwdb.ExecuteDataSet(strQuery, ref intRecordAffected, ref strErrorDesc);
+
+                if (ddlWDFrom.SelectedValue != "7" && ddlWDFrom.SelectedValue != "8")
+                {
+                    if (dsGW != null)
+                    {
+                        double dBalanceamount = GetBalanceAmount(Convert.ToInt32(ddlWDFrom.SelectedValue), true);
+                        dBalanceamount = dBalanceamount * 100;
+                        if (dbWDAmount > dBalanceamount)
+                        {
+                            lblMessage.Style.Add("color", "red");
+                            lblMessage.Text = MsgManager.GetMsgCodeValue("PG10");
+                            txtWDAmount.Focus();
+                            dBalanceamount = dBalanceamount / 100;
+                            if (strFormat == "INDIAN")
+                            {
+                                strAvailWDBalance = dBalanceamount.ToString(strFormatter, info);
+                                lblWDBalance.Text = strAvailWDBalance;
+                            }
+                            else
+                            {
+                                strAvailWDBalance = dBalanceamount.ToString(strFormatter);
+                                lblWDBalance.Text = strAvailWDBalance;
+                            }
+                            ddlWDFrom.Focus();
+                            CreateProductBalanceTable(2);
+
+                            myTransactionPG.Commit();
+                            if (objUser.OdinUser)
+                            {
+                                myTransaction.Commit();
+                            }
+                            return;
+                        }
+
+                        for (int k = 0; k < dsGW.Tables[0].Rows.Count; k++)
+                        {
+                            //**Fund Deallocation in Exch for dealer
+                            OMSFundAllocation.DealerId = hUserId.Value.Trim();
+                            OMSFundAllocation.GroupId = hGroupId.Value.Trim();
+                            OMSFundAllocation.ClientRmsNo = Uniqueid;
+                            OMSFundAllocation.GWRmsNo = DealerId.Trim() + "_" + Uniqueid + "_" + k.ToString();
+                            OMSFundAllocation.Amount = fundWDAmount;
+                            OMSFundAllocation.UtilizedAmount = 0;
+                            OMSFundAllocation.Periodicity = Convert.ToInt64(dsGW.Tables[0].Rows[k]["nPGPeriodicityId"].ToString());
+                            OMSFundAllocation.ManagerId = hManagerIP.Value.Trim();
+                            OMSFundAllocation.DealerCode = "";
+                            OMSFundAllocation.ErrMessage = "";
+
+                            /*Code Added to Maintain Logs for allocation*/
+                            string strTmp = "DealerId-" + hUserId.Value.Trim() + " :: GroupId-" + hGroupId.Value.Trim() + " :: ";
+                            strTmp += "ClientRmsNo-" + Uniqueid.Trim() + " :: GWRmsNo-" + DealerId.Trim() + "_" + Uniqueid + "_" + k.ToString() + " :: ";
+                            strTmp += "Amount-" + fundWDAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + OMSFundAllocation.Periodicity + " :: ";
+                            strTmp += "ManagerId-" + hManagerIP.Value.Trim() + " :: DealerCode- :: ErrMessage- ";
+
+                            LogWriter.WriteLog("FundAllocation.aspx", "Fund Withdrawal Message", strTmp, "PG");
+                            /*Code Ended to Maintain Logs for allocation*/
+
+                            string BankCodeForDataBase = string.Empty;
+                            string LogOnIDKey = string.Empty;
+
+
+                            if (PGConfigManager.PG_DynamicBankSelectionKeyForFundWithdrawal == "ON")
+                            {
+                                BankCodeForDataBase = cmbBankSelection.SelectedValue.ToString();
+                                LogOnIDKey = ddlBankacct.SelectedItem.ToString();
+                            }
+                            else
+                            {
+                                BankCodeForDataBase = string.Empty;
+                                LogOnIDKey = string.Empty;
+                            }
+
+                            if (k == 0)
+                            {
+                                strQuery = "Exec stp_PGInsertFundWithdrawalRequest " + ddlWDFromInt + ", " + ddlWDFromInt + ", ";
+                                strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', " + fundWDAmount + ", '" + Uniqueid + "', ";
+                                strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', '" + EscapeSqlLiteral(hGroupId.Value.Trim()) + "', '', ''";
+                                if ((ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == null) || (ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == "OFF"))
+                                { strQuery += ", 1"; }
+                                else
+                                { strQuery += ", 0"; }
+
+                                if (objUser.LoginThroughOdin && objUser.OdinUser)
+                                {
+                                    strQuery += ", 1";
+                                }
+                                else
+                                {
+                                    strQuery += ", 0";
+                                }
+
+                                if (hProduct.Value == "BO")
+                                {
+                                    strQuery += ", 1";
+                                }
+                                else
+                                {
+                                    strQuery += ", 0";
+                                }
+
+                                strQuery += ", '" + objUser.ManagerVersion + "'";
+
+
+                                strQuery += ",'" + EscapeSqlLiteral(BankCodeForDataBase) + "','" + EscapeSqlLiteral(LogOnIDKey) + "'";
+
+
+                                myCommandPG.CommandText = strQuery;
+                                myCommandPG.ExecuteNonQuery();
+                                if (objUser.OdinUser)
+                                {
+                                    myCommand.CommandText = strQuery;
+                                    myCommand.ExecuteNonQuery();
+                                }
+                            }
+
+                            if ((ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == null) || (ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == "OFF"))
+                            {
+                                blnResponse = OMSFundAllocation.SendDataToOMS(objUser.ManagerVersion);
+                            }
+                            else
+                            {
+                                blnResponse = true;
+                                strQuery = "Exec stp_PGInsertFundAllocationRequest " + ddlWDFromInt + ", '" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', ";
+                                strQuery += "" + fundWDAmount + ", '" + Uniqueid + "', 'FA', ";
+                                strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', '" + EscapeSqlLiteral(hGroupId.Value.Trim()) + "', " + OMSFundAllocation.Periodicity + ", 0";
+
+
+                                myCommandPG.CommandText = strQuery;
+                                myCommandPG.ExecuteNonQuery();
+                                if (objUser.OdinUser)
+                                {
+                                    myCommand.CommandText = strQuery;
+                                    myCommand.ExecuteNonQuery();
+                                }
+                            }
+                        }
+                    }
+
+                    if (objUser.OdinUser)
+                    {
+                        myTransaction.Commit();
+                    }
+                    myTransactionPG.Commit();
+                }
+                else
+                {
+
+                    #region ** Insert To netENet DB **
+                    strQuery = "Exec stp_PGInsertFundWithdrawalRequest " + ddlWDFromInt + ", " + ddlWDFromInt + ", ";
+                    strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', " + fundWDAmount + ", '" + Uniqueid + "', ";
+                    strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', '" + EscapeSqlLiteral(hGroupId.Value.Trim()) + "', '', '', 1";
+
+
+                    if (objUser.LoginThroughOdin && objUser.OdinUser)
+                    {
+                        strQuery += ", 1";
+                    }
+                    else
+                    {
+                        strQuery += ", 0";
+                    }
+
+                    if (hProduct.Value == "BO")
+                    {
+                        strQuery += ", 1";
+                    }
+                    else
+                    {
+                        strQuery += ", 0";
+                    }
+
+                    strQuery += ", '" + objUser.ManagerVersion + "'";
+
+
+                    myCommandPG.CommandText = strQuery;
+                    myCommandPG.ExecuteNonQuery();
+                    if (objUser.OdinUser)
+                    {
+                        myCommand.CommandText = strQuery;
+                        myCommand.ExecuteNonQuery();
+                    }
+                    #endregion
+
+                    #region ** Send Details to MANAGER **
+
+                    strQuery = "Exec stp_PGMoveFunds " + ddlWDFromInt + ", " + ddlWDFromInt + ", ";
+                    strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', " + fundWDAmount + ", '" + Uniqueid + "', ";
+                    strQuery += "'FA', '" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', '" + EscapeSqlLiteral(hGroupId.Value.Trim()) + "'";
+
+                    myCommandPG.CommandText = strQuery;
+                    myCommandPG.ExecuteNonQuery();
+                    if (objUser.OdinUser)
+                    {
+                        myCommand.CommandText = strQuery;
+                        myCommand.ExecuteNonQuery();
+                    }
+
+                    #endregion
+                    if (objUser.OdinUser)
+                    {
+                        myTransaction.Commit();
+                    }
+                    myTransactionPG.Commit();
+
+                    blnResponse = true;
+                }
+                #endregion
+
+                if (blnResponse)
+                {
+                    lblMessage.Style.Add("color", "green");
+                    lblMessage.Text = "<Br/> Request for Withdraw Funds has been successfully sent.";
+                    lblMessage.Text += " Click on ";
+
+                    if (btnWDRefresh.Text == "")
+                        lblMessage.Text += "<a href='#' onclick='javascript:OnRefresh(1);'>Refresh</a> link";
+                    else
+                        lblMessage.Text += "Refresh";
+
+                    lblMessage.Text += " to view updated Funds View";
+                    lblMessage.Text += "<Br/>Transaction Reference No: " + Uniqueid;
+
+                    string strStatus = GenericConfigManager.BACKOFFICE_VENDOR_ID == "TECHEXCEL" ? "A" : "P";
+
+                    if (OMSFundAllocation.UpdateFundWithdrawalStatus(objUser.UserInfo.PGWDBConString, objUser.UserId, Uniqueid.Trim(), strStatus, 0))
+                    {
+                        OMSFundAllocation.UpdateFundWithdrawalStatusInManager(objUser.UserInfo.OMConString, objUser.UserId, Uniqueid.Trim(), strStatus, 0);
+                    }
+
+                    int intFundTransferLoop = ConfigManager.PG_FUNDTRANSFER_LOOPS;
+                    int i = 1;
+                    int intTranStatus = 1;
+                    try
+                    {
+                        if (GenericConfigManager.BACKOFFICE_VENDOR_ID != null && GenericConfigManager.BACKOFFICE_VENDOR_ID == "TECHEXCEL")
+                        {
+                            intTranStatus = 0;
+                            Microsoft.Practices.EnterpriseLibrary.Data.Database dbBGateway = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true);
+
+                            for (i = 1; i <= intFundTransferLoop; i++)
+                            {
+                                DataSet dsOTPValidate = dbBGateway.ExecuteDataSet("stp_GetFundAllocationData", objUser.UserId, Uniqueid);
+                                if (dsOTPValidate.Tables.Count > 0 && dsOTPValidate.Tables[0].Rows.Count > 0)
+                                {
+                                    intTranStatus = 1;
+                                    break;
+                                }
+                                if (dsOTPValidate.Tables.Count > 0 && dsOTPValidate.Tables[1].Rows.Count > 0)
+                                {
+                                    LogWriter.WriteLog("FundAllocation.aspx", "Fund Withdrawal Message", " ErrorDesc " + Convert.ToString(dsOTPValidate.Tables[1].Rows[0]["sErrorDesc"]), "PG");
+                                    break;
+                                }
+                                System.Threading.Thread.Sleep(ConfigManager.PG_FUNDTRANSFER_RESPONSE_SLEEP_INTERVAL);
+                            }
+
+                            LogWriter.WriteLog("FundAllocation.aspx", "SubmitFundWithdrawalRequest **Response ", " intTranStatus " + intTranStatus, "PG");
+                        }
+
+                    }
+                    catch (Exception ex)
+                    {
+                        lblMessage.Style.Add("color", "red");
+                        lblMessage.Text = "Error occurred, while Withdrawing funds";
+                        LogWriter.WriteLog("FundAllocation.aspx", "SubmitFundWithdrawal Response check", ex.ToString(), "PG");
+                    }
+
+                    string strUserid = hUserId.Value.Trim();
+                    string strAmount = Convert.ToString((fundWDAmount * -1) / 100);
+                    string _eventStatus = strStatus == "A" ? "ACCEPTED" : "Initiated";
+                    string currentTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
+                    string _productName = CommonMethods.GetProductName(Convert.ToString(ddlWDFromInt), "");
+
+                    #region NewlyAdd
+                    eBuzzBL.Message.SendFundWithdraw(strUserid, hGroupId.Value.Trim(), _productName, strAmount, currentTime, _eventStatus, Uniqueid);
+                    #endregion
+
+                    if (PGConfigManager.PG_ODIN_FUNDINTIMATION_ALLOWED == "ON" && intTranStatus == 1)
+                    {
+                        if (GenericConfigManager.BACKOFFICE_VENDOR_ID != null && GenericConfigManager.BACKOFFICE_VENDOR_ID == "TECHEXCEL")
+                        {
+                            if (GenericConfigManager.BACKOFFICE_GATEWAY_URL != null && GenericConfigManager.BACKOFFICE_GATEWAY_URL.Length > 0)
+                            {
+                                //Fund Withdrawal BackOffice Gateway Call
+                                PGCommonMethods.ProcessBackOfficeGatewayRequest(2, strUserid, fundWDAmount);
+                            }
+                            else
+                            {
+                                LogWriter.WriteLog("FundAllocation.aspx", "btnWDSubmit_Click", "Kindly configure BackOffice Gateway URL", "PG");
+                            }
+                        }
+                        else
+                        {
+                            currentTime = string.Empty;
+                            currentTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
+
+                            string BankcodeForDataBase = string.Empty;
+                            string LogOnIDKey = string.Empty;
+
+                            if (PGConfigManager.PG_DynamicBankSelectionKeyForFundWithdrawal == "ON")
+                            {
+                                BankcodeForDataBase = cmbBankSelection.SelectedValue.ToString();
+                                LogOnIDKey = ddlBankacct.SelectedItem.ToString();
+                            }
+
+                            GenericMethods.PostFundTransferResponse(new Dictionary<string, string>()
+                            {
+                                { "ExchangePeriodictiy", Convert.ToString(OMSFundAllocation.Periodicity) },
+                                { "ProductName", _productName },
+                                { "ClientId", OMSFundAllocation.DealerId },
+                                { "GroupId", OMSFundAllocation.GroupId },
+                                { "DateTime", currentTime },
+                                { "Amount", strAmount },
+                                { "TransactionRefNo", Uniqueid },
+                                { "Status", "SUCCESS" },
+                                { "FromAccNo", LogOnIDKey },
+                                { "RequestType", "FW" },
+                                { "BankId", BankcodeForDataBase },
+                                { "Reserved1", "" },
+                                { "Reserved2", "" }
+                            }, "FW");
+                        }
+                    }
+                }
+                else
+                {
+                    lblMessage.Style.Add("color", "red");
+                    lblMessage.Text = "Error occurred, while Withdrawing Funds";
+                }
+
+                txtWDAmount.Text = "";
+
+            }
+            catch (Exception ex)
+            {
+                if (objUser.OdinUser)
+                {
+                    myTransaction.Rollback();
+                }
+                myTransactionPG.Rollback();
+                lblMessage.Style.Add("color", "red");
+                lblMessage.Text = "Error occurred, while Withdrawing Funds";
+                LogWriter.WriteLog("FundAllocation.aspx", "btnWDSubmit_Click", ex.ToString(), "PG");
+            }
+            finally
+            {
+                myCommand.Dispose();
+                if (myConnection.State != ConnectionState.Closed)
+                {
+                    myConnection.Close();
+                }
+                myConnection.Dispose();
+                myCommandPG.Dispose();
+                if (myConnectionPG.State != ConnectionState.Closed)
+                {
+                    myConnectionPG.Close();
+                }
+                myConnectionPG.Dispose();
+            }
+
+        }
+        catch (Exception ex)
+        {
+            lblMessage.Style.Add("color", "red");
+            lblMessage.Text = "Error occurred, while Withdrawing funds";
+            LogWriter.WriteLog("FundAllocation.aspx", "btnWDSubmit_Click", ex.ToString(), "PG");
+        }
+        finally
+        {
+            btnWDSubmit.Disabled = false;
+        }
+    }
+    protected void FundWithdrawalReqPriorityWise()
+    {
+        try
+        {
+            OMSFundAllocation = new clsPGFundAllocation();
+
+            if (objUser == null)
+            {
+                objUser = SessionManager.GetLoggedinUser;
+            }
+            string strConnectionStringPG = objUser.UserInfo.PGWDBConString;
+            string strConnectionString = objUser.UserInfo.OMConString;
+            string strConnectionStringWebAdmin = objUser.UserInfo.WEBADMINConString;
+            string currentUser = hUserId.Value.Trim();
+            string currentGroup = hGroupId.Value.Trim();
+            int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue.ToString());
+            double fundAmount = 0;
+            double Balance = 0;
+
+            if (objUser == null)
+            { objUser = SessionManager.GetLoggedinUser; }
+            Balance = Convert.ToDouble(hdbalance.Value.ToString());
+            double Difference = Balance - Convert.ToDouble(txtWDAmount.Text.Trim().ToString());
+            double Balance1 = 0;
+            double Balance4 = 0;
+            if (Difference < 0)// if Fund amount is more than total balance then priority is checked
+            {
+                DataTable dtPriority = new DataTable();
+                string blnPage = "Y";
+                if(objUser.OdinUser == false)
+                { blnPage = "N"; }
+                dtPriority = OMSFundAllocation.PGPrioritySettings(strConnectionStringPG, currentUser, blnPage, currentGroup);
+
+                if (dtPriority.Rows.Count > 0)
+                {
+                    for (int i = 0; i < dtPriority.Rows.Count; i++)
+                    {
+                        if (ddlWDFrom.SelectedValue.ToString() != dtPriority.Rows[i]["nProductCode"].ToString().Trim())
+                        {
+                            int intProductCode = Convert.ToInt32(dtPriority.Rows[i]["nProductCode"]);
+                            double Balance2 = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode, currentGroup);
+                            Balance2 = Balance2 / 100;
+                            Balance1 = Balance2 + Difference;
+                            if (Balance1 >= 0)
+                            {
+                                //if selected product is exchange then only one entry in exchange is done
+                                if (intProductCode == 1 || ddlWDFromInt == 1)
+                                {
+                                    #region Product Wise Periodicity - Fund Allocation and Withdrawal
+                                    double fundAmount1; double fundAmount2; string ddlPeriodValue;
+                                    if (ddlWDFromInt == 1)
+                                    {
+                                        fundAmount1 = -1 * Convert.ToDouble(Balance);
+                                        fundAmount2 = Difference;
+                                        ddlPeriodValue = Convert.ToString(intProductCode);
+                                    }
+                                    else
+                                    {
+                                        fundAmount1 = (Difference);
+                                        fundAmount2 = -1 * Convert.ToDouble(Balance);
+                                        ddlPeriodValue = ddlWDFrom.SelectedValue.ToString();
+                                    }
+
+                                    string uniqueidPeriod1 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                    string respPeriod1 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod1, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                        strConnectionStringWebAdmin, currentUser, hGroupId.Value, "1", "1", fundAmount1, objUser.OdinUser, objUser.ManagerVersion);
+
+                                    if (respPeriod1 == "Y")
+                                    {
+                                        if (OMSFundAllocation.CheckResponse(uniqueidPeriod1, strConnectionString, strConnectionStringPG) == "Y") /*checks the response status of fund deallocation from OMS*/
+                                        {
+                                            string uniqueidPeriod2 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                            Balance = -1 * Balance;
+                                            string respPeriod2 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod2, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                            strConnectionStringWebAdmin, currentUser, hGroupId.Value, ddlPeriodValue, ddlPeriodValue, fundAmount2, objUser.OdinUser, objUser.ManagerVersion);
+
+                                            if (respPeriod2 == "N")
+                                            {
+                                                lblMessage.Style.Add("color", "red");
+                                                lblMessage.Text = "An Error occurred while inserting transaction.";
+                                                return;
+                                            }
+                                            else
+                                            {
+                                                lblMessage.Style.Add("color", "green");
+                                                lblMessage.Text = "Request for Withdraw Funds has been successfully sent, click on Refresh to view updated Funds View";
+                                                return;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            lblMessage.Style.Add("color", "red");
+                                            lblMessage.Text = "An Error occurred while inserting transaction.";
+                                            return;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                    #endregion
+                                }
+                                else
+                                {
+                                    #region Product Wise Periodicity - Fund Allocation and Withdrawal
+                                    string uniqueidPeriod1 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                    string respPeriod1 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod1, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                        strConnectionStringWebAdmin, currentUser, hGroupId.Value, intProductCode.ToString(), intProductCode.ToString(), Difference, objUser.OdinUser, objUser.ManagerVersion);
+
+                                    if (respPeriod1 == "Y")
+                                    {
+                                        string uniqueidPeriod2 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                        Balance = -1 * Balance;
+                                        string respPeriod2 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod2, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                        strConnectionStringWebAdmin, currentUser, hGroupId.Value, ddlWDFrom.SelectedValue, ddlWDFrom.SelectedValue, Balance, objUser.OdinUser, objUser.ManagerVersion);
+
+                                        if (respPeriod2 == "N")
+                                        {
+                                            lblMessage.Style.Add("color", "red");
+                                            lblMessage.Text = "An Error occurred while inserting transaction.";
+                                            return;
+                                        }
+                                        else
+                                        {
+                                            lblMessage.Style.Add("color", "green");
+                                            lblMessage.Text = "Request for Withdraw Funds has been successfully sent, click on Refresh to view updated Funds View";
+                                            return;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        lblMessage.Style.Add("color", "red");
+                                        lblMessage.Text = "An Error occurred while inserting transaction.";
+                                        return;
+                                    }
+                                    #endregion
+                                }
+                            }
+                            else
+                            {
+                                if (ddlWDFrom.SelectedValue == dtPriority.Rows[i + 1]["nProductCode"].ToString()) //This if current  balance is 0
+                                    i++;
+
+                                int intProductCode1 = Convert.ToInt32(dtPriority.Rows[i + 1]["nProductCode"].ToString());
+                                double Balance3 = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode1, currentGroup);
+                                Balance3 = Balance3 / 100;
+                                Balance4 = Balance3 + Balance1;
+                                if (Balance4 >= 0)
+                                {
+                                    double fundAmount1;
+                                    double fundAmount2;
+                                    if (ddlWDFromInt == 1)
+                                    {
+                                        fundAmount1 = -1 * Convert.ToDouble(Balance);
+                                        if (intProductCode == 2)
+                                        {
+                                            fundAmount2 = -1 * Convert.ToDouble(Balance2);
+                                            fundAmount = Balance1;
+                                        }
+                                        else
+                                        {
+                                            fundAmount2 = Balance1;
+                                            fundAmount = -1 * Convert.ToDouble(Balance2);
+                                        }
+                                    }
+                                    else if (intProductCode == 1)
+                                    {
+                                        fundAmount1 = -1 * Convert.ToDouble(Balance2);
+                                        if (ddlWDFromInt == 2)
+                                        {
+                                            fundAmount2 = -1 * Convert.ToDouble(Balance);
+                                            fundAmount = Balance1;
+                                        }
+                                        else
+                                        {
+                                            fundAmount2 = Balance1;
+                                            fundAmount = -1 * Convert.ToDouble(Balance);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        fundAmount1 = Balance1;
+                                        if (ddlWDFromInt == 2)
+                                        {
+                                            fundAmount2 = -1 * Convert.ToDouble(Balance);
+                                            fundAmount = -1 * Convert.ToDouble(Balance2);
+                                        }
+                                        else
+                                        {
+                                            fundAmount2 = -1 * Convert.ToDouble(Balance2);
+                                            fundAmount = -1 * Convert.ToDouble(Balance);
+                                        }
+                                    }
+
+                                    string uniqueidPeriod1 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                    string respPeriod1 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod1, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                        strConnectionStringWebAdmin, currentUser, hGroupId.Value, "1", "1", fundAmount1, objUser.OdinUser, objUser.ManagerVersion);
+
+                                    if (respPeriod1 == "Y")
+                                    {
+                                        if (OMSFundAllocation.CheckResponse(uniqueidPeriod1, strConnectionString, strConnectionStringPG) == "Y") /*checks the response status of fund deallocation from OMS*/
+                                        {
+                                            string uniqueidPeriod2 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                            string respPeriod2 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod2, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                            strConnectionStringWebAdmin, currentUser, hGroupId.Value, "2", "2", fundAmount2, objUser.OdinUser, objUser.ManagerVersion);
+
+                                            if (respPeriod2 == "N")
+                                            {
+                                                lblMessage.Style.Add("color", "red");
+                                                lblMessage.Text = "An Error occurred while inserting transaction.";
+                                                return;
+                                            }
+                                            else
+                                            {
+                                                string uniqueidPeriod3 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
+                                                string respPeriod3 = OMSFundAllocation.FundWithdrawal(uniqueidPeriod3, hManagerIP.Value, strConnectionString, strConnectionStringPG,
+                                                    strConnectionStringWebAdmin, currentUser, hGroupId.Value, "3", "3", fundAmount, objUser.OdinUser, objUser.ManagerVersion);
+
+                                                if (respPeriod3 == "N")
+                                                {
+                                                    lblMessage.Style.Add("color", "red");
+                                                    lblMessage.Text = "An Error occurred while inserting transaction.";
+                                                    return;
+                                                }
+                                                else
+                                                {
+                                                    lblMessage.Style.Add("color", "green");
+                                                    lblMessage.Text = "Request for Withdraw Funds has been successfully sent, click on Refresh to view updated Funds View";
+                                                    return;
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            lblMessage.Style.Add("color", "red");
+                                            lblMessage.Text = "An Error occurred while inserting transaction.";
+                                            return;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                }
+                                else
+                                {
+                                    lblMessage.Style.Add("color", "red");
+                                    lblMessage.Text = "Insufficient Funds in all available Products";
+                                    return;
+                                }
+                            }
+                        }
+                    }
+                }
+
+
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "FundWithdrawalReqPriorityWise", ex.ToString(), "PG");
+        }
+    }
+    protected void btnWDClear_Click(object sender, EventArgs e)
+    {
+        try
+        {
+            lblText.InnerText = "";
+            lblMessage.Text = "";
+            ddlWDFrom.SelectedIndex = 0;
+            lblWDBalance.Text = "";
+            strAvailWDBalance = "0.00";
+            txtWDAmount.Text = "";
+
+            cmbBankSelection.Items.Clear();     
+
+            ddlBankacct.Items.Clear();         
+
+            ListItem oItem = new ListItem();
+            oItem.Value = "0";
+            oItem.Text = "Select Bank";
+            cmbBankSelection.Items.Insert(0, oItem);                    
+
+            ListItem oItem1 = new ListItem();
+            oItem1.Value = "0";
+            oItem1.Text = "Select Bank Account No";
+            ddlBankacct.Items.Insert(0, oItem1);
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "btnWDClear_Click", ex.ToString(), "PG");
+        }
+    }
+    protected void mnuProdPeriod_MenuItemClick(object sender, MenuEventArgs e)
+    {
+        try
+        {
+            MenuClick(Convert.ToInt32(e.Item.Value));
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "mnuProdPeriod_MenuItemClick", ex.ToString(), "PG");
+        }
+    }
+    private static string EscapeSqlLiteral(string value)
+    {
+        return value == null ? null : value.Replace("'", "''");
+    }
+}
