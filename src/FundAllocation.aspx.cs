@@ -824,6 +824,209 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             LogWriter.WriteLog("FundAllocation.aspx", "mnuProdPeriod_MenuItemClick", ex.ToString(), "PG");
         }
     }
+    private User objUser;
+    private clsPGFundAllocation OMSFundAllocation;
+    private string strFormat = PGConfigManager.AMOUNT_FORMAT;
+    private string strFormatter = "#,##0.00";
+    private System.Globalization.NumberFormatInfo info = new System.Globalization.NumberFormatInfo() { NumberGroupSizes = new int[] { 3, 2 } };
+    private string strAvailWDBalance = "0.00";
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!IsPostBack)
+            {
+                objUser = SessionManager.GetLoggedinUser;
+                hUserId.Value = objUser.UserId;
+                hGroupId.Value = objUser.GroupId;
+                hManagerIP.Value = objUser.ManagerIP;
+                hDealerCode.Value = objUser.DealerCode;
+                hGroupCode.Value = objUser.GroupCode;
+
+                Microsoft.Practices.EnterpriseLibrary.Data.Database dbPG = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(objUser.UserInfo.PGWDBConString, true);
+                DataTable dtProductMaster = dbPG.ExecuteDataSet("stp_PGGetProductMaster").Tables[0];
+                Session["ProductMaster"] = dtProductMaster;
+                ddlWDFrom.DataSource = dtProductMaster;
+                ddlWDFrom.DataTextField = "sProductName";
+                ddlWDFrom.DataValueField = "nFromProductId";
+                ddlWDFrom.DataBind();
+                ddlWDFrom.Items.Insert(0, new ListItem("Select Product", "0"));
+
+                foreach (DataRow drPeriodicity in dbPG.ExecuteDataSet("stp_PGGetPeriodicity").Tables[0].Rows)
+                {
+                    mnuProdPeriod.Items.Add(new MenuItem(Convert.ToString(drPeriodicity["sPeriodicityName"]), Convert.ToString(drPeriodicity["nPGPeriodicityId"])));
+                }
+
+                FillBankProductMapping();
+                CreateProductBalanceTable(2);
+                FillBankDropDown();
+                CreateFundAllocationRequest(true);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "Page_Load", ex.ToString(), "PG");
+        }
+    }
+    protected void ddlWDFrom_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            lblMessage.Text = "";
+            double dblBalance = GetBalanceAmount(Convert.ToInt32(ddlWDFrom.SelectedValue), true);
+            if (strFormat == "INDIAN")
+            {
+                strAvailWDBalance = dblBalance.ToString(strFormatter, info);
+            }
+            else
+            {
+                strAvailWDBalance = dblBalance.ToString(strFormatter);
+            }
+            lblWDBalance.Text = strAvailWDBalance;
+            hdbalance.Value = dblBalance.ToString();
+            FillBankDropDown();
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "ddlWDFrom_SelectedIndexChanged", ex.ToString(), "PG");
+        }
+    }
+    protected void radAllocateWithdraw_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            FillBankDropDown();
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "radAllocateWithdraw_SelectedIndexChanged", ex.ToString(), "PG");
+        }
+    }
+    protected void cmbBankSelection_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            FillBankAcct(cmbBankSelection.SelectedValue);
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "cmbBankSelection_SelectedIndexChanged", ex.ToString(), "PG");
+        }
+    }
+    protected void btnWDRefresh_Click(object sender, EventArgs e)
+    {
+        try
+        {
+            CreateFundAllocationRequest(true);
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "btnWDRefresh_Click", ex.ToString(), "PG");
+        }
+    }
+    /// <summary>
+    /// Fills the accounts of a bank, an account's value being "account#^#customer id"; the default account is selected.
+    /// </summary>
+    private void FillBankAcct(string strBankId)
+    {
+        try
+        {
+            ddlBankacct.Items.Clear();
+            if (strBankId != "0")
+            {
+                DataSet dsAccounts = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING, true)
+                    .ExecuteDataSet("stp_GetUserBankDetailsForPG", hUserId.Value, strBankId, hGroupId.Value);
+                foreach (DataRow drAccount in dsAccounts.Tables[0].Rows)
+                {
+                    ddlBankacct.Items.Add(new ListItem(Convert.ToString(drAccount["sAccountNo"]), Convert.ToString(drAccount["sAccountNo"]) + "#^#" + Convert.ToString(drAccount["sCustomerId"])));
+                }
+            }
+            ddlBankacct.Items.Insert(0, new ListItem("Select Bank Account No", "0"));
+            if (ddlBankacct.Items.FindByValue(Convert.ToString(Session["PG_DEFAULT_ACCNO"])) != null)
+            {
+                ddlBankacct.SelectedValue = Convert.ToString(Session["PG_DEFAULT_ACCNO"]);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "FillBankAcct", ex.ToString(), "PG");
+        }
+    }
+    /// <summary>
+    /// Session["ProductBalance"]: each product's balance in rupees, rounded to nDecimals, and its cut-off time.
+    /// </summary>
+    private void CreateProductBalanceTable(int nDecimals)
+    {
+        try
+        {
+            if (objUser == null)
+            {
+                objUser = SessionManager.GetLoggedinUser;
+            }
+            Session["ProductBalance"] = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(objUser.UserInfo.PGWDBConString, true)
+                .ExecuteDataSet("stp_PGGetProductBalance", hUserId.Value.Trim(), hGroupId.Value.Trim(), nDecimals).Tables[0];
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "CreateProductBalanceTable", ex.ToString(), "PG");
+        }
+    }
+    /// <summary>
+    /// A product's balance in rupees, read again from the gateway DB when bRefresh.
+    /// </summary>
+    private double GetBalanceAmount(int nProductId, bool bRefresh)
+    {
+        double dblBalance = 0;
+        try
+        {
+            if (bRefresh)
+            {
+                CreateProductBalanceTable(2);
+            }
+            DataRow[] drBalance = ((DataTable)Session["ProductBalance"]).Select("ProductId = " + nProductId);
+            if (drBalance.Length > 0)
+            {
+                dblBalance = Convert.ToDouble(drBalance[0]["Balance"]);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "GetBalanceAmount", ex.ToString(), "PG");
+        }
+        return dblBalance;
+    }
+    /// <summary>
+    /// True when the time of day is past the cut-off time (none when empty).
+    /// </summary>
+    private bool ValidateCutOffTime(string strCutOffTime)
+    {
+        TimeSpan tsCutOffTime;
+        return TimeSpan.TryParse(strCutOffTime, out tsCutOffTime) && DateTime.Now.TimeOfDay > tsCutOffTime;
+    }
+    private void MenuClick(int nPeriodicity)
+    {
+        try
+        {
+            CreateFundAllocationTable(nPeriodicity);
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("FundAllocation.aspx", "MenuClick", ex.ToString(), "PG");
+        }
+    }
+    /// <summary>
+    /// 'P' disables the withdrawal controls, 'E' enables them.
+    /// </summary>
+    private void EnableDisableControls(char chMode)
+    {
+        bool bEnable = chMode == 'E';
+        ddlWDFrom.Enabled = bEnable;
+        cmbBankSelection.Enabled = bEnable;
+        ddlBankacct.Enabled = bEnable;
+        txtWDAmount.Enabled = bEnable;
+        btnWDSubmit.Disabled = !bEnable;
+    }
     private static string EscapeSqlLiteral(string value)
     {
         return value == null ? null : value.Replace("'", "''");
