@@ -412,6 +412,8 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
             if(ierrorCode == 0)
             {
+                gvFundAllocation.DataSource = dtFundAllocation;
+                gvFundAllocation.DataBind();
                 dtFundAllocation.Dispose();
             }
             else
@@ -450,6 +452,8 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             }
             if (ierrorCode == 0)
             {
+                gvFundAllocation.DataSource = dtFundAllocation;
+                gvFundAllocation.DataBind();
                 dtFundAllocation.Dispose();
             }
             else
@@ -540,7 +544,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                     e.Row.Cells[2].Text = dblAvailableBalance.ToString("0.00");
                     e.Row.Cells[5].Text = dblAvailableBalance.ToString("0.00");
 
-                    dblAvailableBalance = dblBalAmt * 100;
+                    dblAvailableBalance = dblAvailableBalance * 100;
                     dblAvailableBalance = Convert.ToDouble( FT.TradingBL.CommonMethods.FormatNumber(dblAvailableBalance,2) );
                     
                     if (!UpdateTradingBalance(dblAvailableBalance, (Int32)enumFundAndProductCodes.Trading))

@@ -94,6 +94,30 @@ public class SiteClient
         return WebUtility.HtmlDecode(Regex.Match(tag, " " + name + "=\"([^\"]*)\"").Groups[1].Value);
     }
 
+    /// <summary>The cells, as (style, text), of the funds view's row of a line.</summary>
+    public List<(string Style, string Text)> FundsViewRow(string particulars)
+    {
+        string grid = Regex.Match(Html, "<table[^>]*id=\"gvFundAllocation\".*?</table>", RegexOptions.Singleline).Value;
+        return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline)
+            .Select(row => Regex.Matches(row.Groups[1].Value, "<td( style=\"([^\"]*)\")?>(.*?)</td>").Select(c => (c.Groups[2].Value, c.Groups[3].Value)).ToList())
+            .FirstOrDefault(cells => cells.Count == 6 && cells[1].Item2 == particulars);
+    }
+
+    /// <summary>
+    /// A new client for a test that changes what it reads: a copy of a sample client's rows under a new id.
+    /// </summary>
+    public static async Task<string> CopyClient(string sampleClientId)
+    {
+        string clientId = "T" + Random.Shared.Next(100000, 999999);
+        foreach (var (database, table, column) in new[] { ("webadmin", "tblUser", "sUserId"), ("webadmin", "tblUserBank", "sUserId"),
+            ("webadmin", "tblUserBankTemplate", "sUserId"), ("om", "tblClientFunds", "sClientId"), ("pgw", "tblPGProductBalance", "sClientId") })
+        {
+            await Scalar(database, $"CREATE TEMPORARY TABLE tCopy SELECT * FROM {table} WHERE {column} = @from; UPDATE tCopy SET {column} = @to; " +
+                $"INSERT INTO {table} SELECT * FROM tCopy", ("@from", sampleClientId), ("@to", clientId));
+        }
+        return clientId;
+    }
+
     /// <summary>Runs SQL on one of the MariaDB databases behind the TDS stand-in.</summary>
     public static async Task<object> Scalar(string database, string sql, params (string Name, object Value)[] parameters)
     {
