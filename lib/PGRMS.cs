@@ -21,14 +21,14 @@ namespace PGRMS
         public string DealerCode;
         public string ErrMessage;
 
-        private static DataTable Execute(string strConnectionString, string strProcedure, params object[] objValues)
+        private static DataSet Execute(string strConnectionString, string strProcedure, params object[] objValues)
         {
-            return DatabaseFactory.CreateDatabase(strConnectionString, true).ExecuteDataSet(strProcedure, objValues).Tables[0];
+            return DatabaseFactory.CreateDatabase(strConnectionString, true).ExecuteDataSet(strProcedure, objValues);
         }
 
         private static string Scalar(string strConnectionString, string strProcedure, params object[] objValues)
         {
-            DataTable dtResult = Execute(strConnectionString, strProcedure, objValues);
+            DataTable dtResult = Execute(strConnectionString, strProcedure, objValues).Tables[0];
             return dtResult.Rows.Count > 0 ? Convert.ToString(dtResult.Rows[0][0]) : "";
         }
 
@@ -91,7 +91,7 @@ namespace PGRMS
         /// </summary>
         public DataTable PGPrioritySettings(string strPGConString, string strClientId, string strOdinPage, string strGroupId)
         {
-            return Execute(strPGConString, "stp_PGGetPrioritySettings", strClientId, strOdinPage, strGroupId);
+            return Execute(strPGConString, "stp_PGGetPrioritySettings", strClientId, strOdinPage, strGroupId).Tables[0];
         }
 
         /// <summary>
