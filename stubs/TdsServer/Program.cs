@@ -54,7 +54,6 @@ class TdsSession
                     case 0x01: Send(Execute(() => SqlBatch(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message))), 0xFD)); break;
                     case 0x03: Send(Execute(() => Rpc(message), 0xFE)); break;
                     case 0x0E: Send(Execute(() => TransactionRequest(message), 0xFD)); break;
-                    case 0x06: Send(Done(0xFD, 0x20, 0)); break;
                 }
             }
         }
@@ -284,45 +283,15 @@ class TdsSession
                     }
                     if (type == 0x6D)
                     {
-                        return length == 4 ? BitConverter.ToSingle(data) : BitConverter.ToDouble(data);
+                        return BitConverter.ToDouble(data);
                     }
-                    return length == 8 ? BitConverter.ToInt64(data) : length == 4 ? BitConverter.ToInt32(data) : length == 2 ? BitConverter.ToInt16(data) : data[0];
-                }
-            case 0x6A:
-            case 0x6C:
-                {
-                    reader.ReadBytes(2);
-                    byte scale = reader.ReadByte();
-                    byte length = reader.ReadByte();
-                    if (length == 0)
-                    {
-                        return DBNull.Value;
-                    }
-                    bool positive = reader.ReadByte() == 1;
-                    var magnitude = new System.Numerics.BigInteger(reader.ReadBytes(length - 1), isUnsigned: true);
-                    decimal value = (decimal)magnitude / (decimal)Math.Pow(10, scale);
-                    return positive ? value : -value;
+                    return length == 8 ? BitConverter.ToInt64(data) : BitConverter.ToInt32(data);
                 }
             case 0xE7:
-            case 0xEF:
                 {
-                    ushort maxLength = reader.ReadUInt16();
-                    reader.ReadBytes(5);
-                    if (maxLength != 0xFFFF)
-                    {
-                        ushort length = reader.ReadUInt16();
-                        return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(reader.ReadBytes(length));
-                    }
-                    if (reader.ReadUInt64() == ulong.MaxValue)
-                    {
-                        return DBNull.Value;
-                    }
-                    var text = new MemoryStream();
-                    for (uint chunk = reader.ReadUInt32(); chunk != 0; chunk = reader.ReadUInt32())
-                    {
-                        text.Write(reader.ReadBytes((int)chunk));
-                    }
-                    return Encoding.Unicode.GetString(text.ToArray());
+                    reader.ReadBytes(7);
+                    ushort length = reader.ReadUInt16();
+                    return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(reader.ReadBytes(length));
                 }
             default:
                 throw new NotSupportedException("TDS type 0x" + type.ToString("X2") + " is not supported by this stand-in");
