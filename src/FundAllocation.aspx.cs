@@ -19,7 +19,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             double dbAvailBalance = Convert.ToDouble(lblWDBalance.Text);
             double dbWDAmount = Convert.ToDouble(txtWDAmount.Text);
             
-            if (dbWDAmount == 0)
+            if (dbWDAmount <= 0)
             {
                 lblMessage.Style.Add("color", "red");
                 lblMessage.Text = "Please enter Amount greater than 0";
@@ -266,7 +266,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                             if ((ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == null) || (ConfigManager.DISALLOW_WITHDRAWAL_FROM_ODIN == "OFF"))
                             {
-                                blnResponse = OMSFundAllocation.SendDataToOMS(objUser.ManagerVersion);
+                                blnResponse = OMSFundAllocation.SendDataToOMS(objUser.ManagerVersion) && (k == 0 || blnResponse);
                             }
                             else
                             {
@@ -483,13 +483,16 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             }
             catch (Exception ex)
             {
-                if (objUser.OdinUser)
+                if (objUser.OdinUser && myTransaction.Connection != null)
                 {
                     myTransaction.Rollback();
                 }
-                myTransactionPG.Rollback();
-                lblMessage.Style.Add("color", "red");
-                lblMessage.Text = "Error occurred, while Withdrawing Funds";
+                if (myTransactionPG.Connection != null)
+                {
+                    myTransactionPG.Rollback();
+                    lblMessage.Style.Add("color", "red");
+                    lblMessage.Text = "Error occurred, while Withdrawing Funds";
+                }
                 LogWriter.WriteLog("FundAllocation.aspx", "btnWDSubmit_Click", ex.ToString(), "PG");
             }
             finally
@@ -780,6 +783,8 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
         }
         catch (Exception ex)
         {
+            lblMessage.Style.Add("color", "red");
+            lblMessage.Text = "An Error occurred while inserting transaction.";
             LogWriter.WriteLog("FundAllocation.aspx", "FundWithdrawalReqPriorityWise", ex.ToString(), "PG");
         }
     }

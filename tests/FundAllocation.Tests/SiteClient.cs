@@ -118,6 +118,24 @@ public class SiteClient
         return clientId;
     }
 
+    /// <summary>
+    /// Runs a step with a procedure dropped from a database, as when that database fails it, and creates it again from its file in db/.
+    /// </summary>
+    public static async Task WithoutProcedure(string database, string file, string procedure, Func<Task> step)
+    {
+        string create = Regex.Match(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../db", file)),
+            "CREATE PROCEDURE " + procedure + @"\(.*?END(?= //)", RegexOptions.Singleline).Value;
+        await Scalar(database, "DROP PROCEDURE " + procedure);
+        try
+        {
+            await step();
+        }
+        finally
+        {
+            await Scalar(database, create);
+        }
+    }
+
     /// <summary>Runs SQL on one of the MariaDB databases behind the TDS stand-in.</summary>
     public static async Task<object> Scalar(string database, string sql, params (string Name, object Value)[] parameters)
     {

@@ -54,8 +54,21 @@ public class WithdrawalTests
         Assert.Equal(-100000.0, await SiteClient.Scalar("pgw", "SELECT nAmount FROM tblPGFundAllocation WHERE sClientId = @client", ("@client", clientId)));
     }
 
+    [Fact]
+    public async Task WithdrawalStaysSentWhenAStepAfterItsCommitFails()
+    {
+        string clientId = await SiteClient.CopyClient("C2");
+        SiteClient site = await ChooseProduct(clientId, "1");
+
+        await SiteClient.WithoutProcedure("pgw", "pgw.sql", "stp_PGGetProductMaster", () => Submit(site, "5"));
+
+        Assert.Contains("Request for Withdraw Funds has been successfully sent", site.Text("lblMessage"));
+        Assert.Equal(-500.0, await SiteClient.Scalar("pgw", "SELECT nAmount FROM tblPGFundWithdrawal WHERE sClientId = @client", ("@client", clientId)));
+    }
+
     [Theory]
     [InlineData("1", "0", "Please enter Amount greater than 0")]
+    [InlineData("1", "-10", "Please enter Amount greater than 0")]
     [InlineData("1", "999999", "Amount is more than the available balance")]
     [InlineData("3", "1", "Funds can't be withdrawn from this product after its cut-off time 00:00")]
     public async Task SubmitRefusesWhatItsChecksFind(string productId, string amount, string message)
