@@ -20,7 +20,7 @@ CREATE PROCEDURE stp_GenerateRMSQSReqForMarginReport(sClientId VARCHAR(20), sGro
 BEGIN
     INSERT INTO tblRMSQSRequest (sClientId, sGroupId, sDealerCode, sGroupCode, nReportId, sMsmqPath, sManagerVersion, nOrderBook, nMarketSegmentId)
     VALUES (sClientId, sGroupId, sDealerCode, sGroupCode, nReportId, sMsmqPath, sManagerVersion, nOrderBook, nMarketSegmentId);
-    SELECT 'Y';
+    SELECT IF(EXISTS (SELECT 1 FROM tblClientFunds f WHERE f.sClientId = sClientId AND f.sGroupId = sGroupId), 'Y', 'N');
 END //
 CREATE PROCEDURE stp_GetSegmentForMarginReport(sClientId VARCHAR(20), sGroupId VARCHAR(20))
 BEGIN

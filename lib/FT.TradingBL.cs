@@ -16,7 +16,7 @@ namespace FT.TradingBL
         }
 
         /// <summary>
-        /// "Y" when the request is taken, "E" on an error.
+        /// "Y" when the client has data for the report, "N" when none, "E" on an error.
         /// </summary>
         public static string GenerateRMSQSReqForMarginReport(string strOMConString, string strClientId, string strGroupId, string strDealerCode, string strGroupCode,
             string strMsmqPath, string strManagerVersion, int nOrderBook, int nReportId, int nMarketSegmentId, int nSQLService)

@@ -162,6 +162,12 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                     hidDefaultBank.Value = "";
                 }
             }
+            else
+            {
+                Session["PG_DEFAULT_BANK"] = "";
+                Session["PG_DEFAULT_ACCNO"] = "";
+                hidDefaultBank.Value = "";
+            }
         }
         catch ( Exception exc )
         {
@@ -260,7 +266,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                 strBanks = strBanks.Remove(strBanks.LastIndexOf(","), 1);
                             }
                             LogWriter.WriteLog("FundAllocation.aspx","FillBankDropDown"," sProductId = " + strProduct + " and sMasterBankId = " + strBanks, "PG");
-                            strBankCriteria = "sProductId = '" + strProduct + "' and sMasterBankId in (" + strBanks + ")";
+                            strBankCriteria = "sProductId = '" + strProduct + "' and sMasterBankId in (" + (strBanks.Length > 0 ? strBanks : "''") + ")";
                         }
                         else
                         {
@@ -360,10 +366,12 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                         objUser.UserInfo.RMSMsmqpath, objUser.ManagerVersion,
                         nOrderBook, 7, nMSBasedonManagerVersion, 0);
             }
+            else
+            {
+                int nReportId = 7;
 
-            int nReportId = 7;
-
-            strMsg = FT.TradingBL.Reports.GenerateRMSQSRequest(objUser.UserInfo.OMConString, hUserId.Value.Trim(), hGroupId.Value.Trim(), hDealerCode.Value.Trim(), hGroupCode.Value.Trim(), nReportId, objUser.UserInfo.RMSMsmqpath, objUser.ManagerVersion,"");
+                strMsg = FT.TradingBL.Reports.GenerateRMSQSRequest(objUser.UserInfo.OMConString, hUserId.Value.Trim(), hGroupId.Value.Trim(), hDealerCode.Value.Trim(), hGroupCode.Value.Trim(), nReportId, objUser.UserInfo.RMSMsmqpath, objUser.ManagerVersion,"");
+            }
             if (bCreateFundAllocTable)
             {
                 if (strMsg == "N")
@@ -495,7 +503,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 {
                     dblBalAmt = 0;
                     dblIPOBalAmt = 0;
-                    if (e.Row.Cells[4].Text.Trim() != "")
+                    if (e.Row.Cells[4].Text.Trim() != "" && e.Row.Cells[4].Text.Trim() != "&nbsp;")
                     {
                         dblBalAmt = Convert.ToDouble(e.Row.Cells[4].Text.Trim());
                     }
@@ -512,7 +520,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                         EnableDisableControls('E');
                     }
 
-                    if (e.Row.Cells[3].Text.Trim() != "")
+                    if (e.Row.Cells[3].Text.Trim() != "" && e.Row.Cells[3].Text.Trim() != "&nbsp;")
                     {
                         dblIPOBalAmt = Convert.ToDouble(e.Row.Cells[3].Text.Trim());
                     }
@@ -535,7 +543,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 {
                     dblBalAmt = 0;
 
-                    if (e.Row.Cells[2].Text.Trim() != "")
+                    if (e.Row.Cells[2].Text.Trim() != "" && e.Row.Cells[2].Text.Trim() != "&nbsp;")
                     {
                         dblBalAmt = Convert.ToDouble(e.Row.Cells[2].Text.Trim());
                     }
@@ -731,11 +739,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 dfSQLDB = new DataFetcher(objUser.UserInfo.OMConString);
                 dfSQLDB.ExecuteQuery(strCommand, ref iErrorCode, ref sErrorMessage);
                 dfSQLDB.CloseConnection();
-                if (iErrorCode == 0)
-                {
-                    IUpdateTradingBalance = true;
-                }
-                else
+                if (iErrorCode != 0)
                 {
                     IUpdateTradingBalance = false;
                     LogWriter.WriteLog("FundAllocation.aspx", "UpdateTradingBalance", sErrorMessage.Trim(), "PG");

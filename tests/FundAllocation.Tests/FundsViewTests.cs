@@ -25,6 +25,18 @@ public class FundsViewTests
         Assert.Equal(3000000.0, await Balance("pgw", clientId, 2));
         Assert.Equal(2000000.0, await Balance("pgw", clientId, 3));
         Assert.Equal(9900000.0, await Balance("om", clientId, 1));
+        // an integrated manager is asked for the margin report alone
+        Assert.Equal(1L, await SiteClient.Scalar("om", "SELECT COUNT(*) FROM tblRMSQSRequest WHERE sClientId = @client", ("@client", clientId)));
+    }
+
+    [Fact]
+    public async Task OpeningShowsAnErrorWhenTheGatewayDbDoesNotTakeTheBalances()
+    {
+        SiteClient site = null!;
+
+        await SiteClient.WithoutProcedure("pgw", "shared.sql", "stp_PGUpdateTradingBalance", async () => site = await SiteClient.SignIn("C1"));
+
+        Assert.Equal("Error updating Trading Balance", site.Text("lblMessage"));
     }
 
     [Fact]
