@@ -29,7 +29,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             if (dbWDAmount > dbAvailBalance)
             {
                 lblMessage.Style.Add("color", "red");
-                lblMessage.Text = MsgManager.GetMsgCodeValue("PG12").ToString();
+                lblMessage.Text = MsgManager.GetMsgCodeValue("PG12");
                 txtAllocAmount.Focus();
                 return;
             }
@@ -39,7 +39,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             if (PGConfigManager.PRODUCTWISE_FUND_WITHDRAWAL_CUTOFF == "ON")
             {
                 DataView dv = ((DataTable)Session["ProductBalance"]).DefaultView;
-                dv.RowFilter = "ProductId in ('" + ddlWDFrom.SelectedValue.ToString() + "')";
+                dv.RowFilter = "ProductId in ('" + ddlWDFrom.SelectedValue + "')";
                 if (dv != null && dv.ToTable().Rows.Count > 0)
                 {
 
@@ -123,24 +123,16 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 strQuery = "Exec stp_GetUniqueID " + intProductCode + " ";
                 myCommandPG.CommandType = CommandType.Text;
                 myCommandPG.CommandText = strQuery;
-                object ob = myCommandPG.ExecuteScalar();
-                string Uniqueid = ob.ToString();
+                string Uniqueid = myCommandPG.ExecuteScalar().ToString();
 
                 strQuery = "Exec stp_GetManagerDealerID '" + EscapeSqlLiteral(hManagerIP.Value) + "' ";
-                string strConnectionString = objUser.UserInfo.WEBADMINConString;
-                GenericDBManipulation.DataFetcher df = new GenericDBManipulation.DataFetcher(strConnectionString);
-                object o = df.ExecuteScalar(strQuery, ref intRecordAffected, ref strErrorDesc);
-                string DealerId = string.Empty;
-                if (o != null)
-                {
-                    DealerId = o.ToString();
-                }
+                GenericDBManipulation.DataFetcher df = new GenericDBManipulation.DataFetcher(objUser.UserInfo.WEBADMINConString);
+                string DealerId = Convert.ToString(df.ExecuteScalar(strQuery, ref intRecordAffected, ref strErrorDesc));
                 df.CloseConnection();
 
-                int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue.ToString());
+                int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue);
                 dbWDAmount = dbWDAmount * 100;
-                double fundWDAmount = 0;
-                fundWDAmount = -1 * dbWDAmount;
+                double fundWDAmount = -1 * dbWDAmount;
                 bool blnResponse = false;
 
 
@@ -212,7 +204,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                             if (PGConfigManager.PG_DynamicBankSelectionKeyForFundWithdrawal == "ON")
                             {
-                                BankCodeForDataBase = cmbBankSelection.SelectedValue.ToString();
+                                BankCodeForDataBase = cmbBankSelection.SelectedValue;
                                 LogOnIDKey = ddlBankacct.SelectedItem.ToString();
                             }
                             else
@@ -272,7 +264,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                             {
                                 blnResponse = true;
                                 strQuery = "Exec stp_PGInsertFundAllocationRequest " + ddlWDFromInt + ", '" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', ";
-                                strQuery += "" + fundWDAmount + ", '" + Uniqueid + "', 'FA', ";
+                                strQuery += fundWDAmount + ", '" + Uniqueid + "', 'FA', ";
                                 strQuery += "'" + EscapeSqlLiteral(hUserId.Value.Trim()) + "', '" + EscapeSqlLiteral(hGroupId.Value.Trim()) + "', " + OMSFundAllocation.Periodicity + ", 0";
 
 
@@ -379,7 +371,6 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                     }
 
                     int intFundTransferLoop = ConfigManager.PG_FUNDTRANSFER_LOOPS;
-                    int i = 1;
                     int intTranStatus = 1;
                     try
                     {
@@ -388,7 +379,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                             intTranStatus = 0;
                             Microsoft.Practices.EnterpriseLibrary.Data.Database dbBGateway = Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true);
 
-                            for (i = 1; i <= intFundTransferLoop; i++)
+                            for (int i = 1; i <= intFundTransferLoop; i++)
                             {
                                 DataSet dsOTPValidate = dbBGateway.ExecuteDataSet("stp_GetFundAllocationData", objUser.UserId, Uniqueid);
                                 if (dsOTPValidate.Tables.Count > 0 && dsOTPValidate.Tables[0].Rows.Count > 0)
@@ -441,7 +432,6 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                         }
                         else
                         {
-                            currentTime = string.Empty;
                             currentTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
 
                             string BankcodeForDataBase = string.Empty;
@@ -449,7 +439,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                             if (PGConfigManager.PG_DynamicBankSelectionKeyForFundWithdrawal == "ON")
                             {
-                                BankcodeForDataBase = cmbBankSelection.SelectedValue.ToString();
+                                BankcodeForDataBase = cmbBankSelection.SelectedValue;
                                 LogOnIDKey = ddlBankacct.SelectedItem.ToString();
                             }
 
@@ -538,29 +528,28 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             string strConnectionStringWebAdmin = objUser.UserInfo.WEBADMINConString;
             string currentUser = hUserId.Value.Trim();
             string currentGroup = hGroupId.Value.Trim();
-            int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue.ToString());
+            int ddlWDFromInt = Convert.ToInt32(ddlWDFrom.SelectedValue);
             double fundAmount = 0;
             double Balance = 0;
 
             if (objUser == null)
             { objUser = SessionManager.GetLoggedinUser; }
-            Balance = Convert.ToDouble(hdbalance.Value.ToString());
-            double Difference = Balance - Convert.ToDouble(txtWDAmount.Text.Trim().ToString());
+            Balance = Convert.ToDouble(hdbalance.Value);
+            double Difference = Balance - Convert.ToDouble(txtWDAmount.Text.Trim());
             double Balance1 = 0;
             double Balance4 = 0;
             if (Difference < 0)// if Fund amount is more than total balance then priority is checked
             {
-                DataTable dtPriority = new DataTable();
                 string blnPage = "Y";
                 if(objUser.OdinUser == false)
                 { blnPage = "N"; }
-                dtPriority = OMSFundAllocation.PGPrioritySettings(strConnectionStringPG, currentUser, blnPage, currentGroup);
+                DataTable dtPriority = OMSFundAllocation.PGPrioritySettings(strConnectionStringPG, currentUser, blnPage, currentGroup);
 
                 if (dtPriority.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtPriority.Rows.Count; i++)
                     {
-                        if (ddlWDFrom.SelectedValue.ToString() != dtPriority.Rows[i]["nProductCode"].ToString().Trim())
+                        if (ddlWDFrom.SelectedValue != dtPriority.Rows[i]["nProductCode"].ToString().Trim())
                         {
                             int intProductCode = Convert.ToInt32(dtPriority.Rows[i]["nProductCode"]);
                             double Balance2 = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode, currentGroup);
@@ -575,15 +564,15 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                     double fundAmount1; double fundAmount2; string ddlPeriodValue;
                                     if (ddlWDFromInt == 1)
                                     {
-                                        fundAmount1 = -1 * Convert.ToDouble(Balance);
+                                        fundAmount1 = -1 * Balance;
                                         fundAmount2 = Difference;
                                         ddlPeriodValue = Convert.ToString(intProductCode);
                                     }
                                     else
                                     {
-                                        fundAmount1 = (Difference);
-                                        fundAmount2 = -1 * Convert.ToDouble(Balance);
-                                        ddlPeriodValue = ddlWDFrom.SelectedValue.ToString();
+                                        fundAmount1 = Difference;
+                                        fundAmount2 = -1 * Balance;
+                                        ddlPeriodValue = ddlWDFrom.SelectedValue;
                                     }
 
                                     string uniqueidPeriod1 = OMSFundAllocation.UniqueRefrenceNo(strConnectionStringPG);
@@ -676,30 +665,30 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                     double fundAmount2;
                                     if (ddlWDFromInt == 1)
                                     {
-                                        fundAmount1 = -1 * Convert.ToDouble(Balance);
+                                        fundAmount1 = -1 * Balance;
                                         if (intProductCode == 2)
                                         {
-                                            fundAmount2 = -1 * Convert.ToDouble(Balance2);
+                                            fundAmount2 = -1 * Balance2;
                                             fundAmount = Balance1;
                                         }
                                         else
                                         {
                                             fundAmount2 = Balance1;
-                                            fundAmount = -1 * Convert.ToDouble(Balance2);
+                                            fundAmount = -1 * Balance2;
                                         }
                                     }
                                     else if (intProductCode == 1)
                                     {
-                                        fundAmount1 = -1 * Convert.ToDouble(Balance2);
+                                        fundAmount1 = -1 * Balance2;
                                         if (ddlWDFromInt == 2)
                                         {
-                                            fundAmount2 = -1 * Convert.ToDouble(Balance);
+                                            fundAmount2 = -1 * Balance;
                                             fundAmount = Balance1;
                                         }
                                         else
                                         {
                                             fundAmount2 = Balance1;
-                                            fundAmount = -1 * Convert.ToDouble(Balance);
+                                            fundAmount = -1 * Balance;
                                         }
                                     }
                                     else
@@ -707,13 +696,13 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                         fundAmount1 = Balance1;
                                         if (ddlWDFromInt == 2)
                                         {
-                                            fundAmount2 = -1 * Convert.ToDouble(Balance);
-                                            fundAmount = -1 * Convert.ToDouble(Balance2);
+                                            fundAmount2 = -1 * Balance;
+                                            fundAmount = -1 * Balance2;
                                         }
                                         else
                                         {
-                                            fundAmount2 = -1 * Convert.ToDouble(Balance2);
-                                            fundAmount = -1 * Convert.ToDouble(Balance);
+                                            fundAmount2 = -1 * Balance2;
+                                            fundAmount = -1 * Balance;
                                         }
                                     }
 

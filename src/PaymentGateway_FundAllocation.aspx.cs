@@ -13,11 +13,8 @@ using System.Linq;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web;
-using System.Data.SqlTypes;
 using System.Web.SessionState;
 using GenericBLConfigManager = FT.GenericBL.GenericConfigManager;
-using System.Data.OleDb;
-using System.Data.Odbc;
 using GenericDBManipulation;
 using System.Data;
 using System.Data.SqlClient;
@@ -33,14 +30,11 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 {
     private void FillBankProductMapping()
     {
-        string strCritiria = string.Empty;
-        DataSet dsAllProductBankMapping = new DataSet();
         try
         {
-            Database ePgwDb;
-            ePgwDb = DatabaseFactory.CreateDatabase(GenericBLConfigManager.PG_CONN_STRING, true);
+            Database ePgwDb = DatabaseFactory.CreateDatabase(GenericBLConfigManager.PG_CONN_STRING, true);
             
-            dsAllProductBankMapping = ePgwDb.ExecuteDataSet("stp_PGGetBankListMappedToProduct");
+            DataSet dsAllProductBankMapping = ePgwDb.ExecuteDataSet("stp_PGGetBankListMappedToProduct");
             DataView dvFilteredAllProductBankMapping = dsAllProductBankMapping.Tables[0].DefaultView;
             dvFilteredAllProductBankMapping.RowFilter = "sBankId in (" + GenericMethods.FormatStringinInQueryFormat(PGConfigManager.PG_ALLOWEDBANKS) + ")";
             DataTable dtFilteredProductBankMapping = dvFilteredAllProductBankMapping.ToTable();
@@ -83,8 +77,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             string strWhereCriteria = string.Empty;
 
             DataFetcher clsDataFetcher = new DataFetcher(GenericBLConfigManager.WEBADMIN_CONN_STRING);
-            DataTable dtUserBankTemplate = new DataTable();
-            dtUserBankTemplate = clsDataFetcher.ExecuteTable("Exec stp_WAGetUserBankTemplate '" + hUserId.Value.Replace("'", "''") + "', '" + hGroupId.Value.Replace("'", "''") + "'", ref nErrorCode, ref strErrorMsg, 0);
+            DataTable dtUserBankTemplate = clsDataFetcher.ExecuteTable("Exec stp_WAGetUserBankTemplate '" + hUserId.Value.Replace("'", "''") + "', '" + hGroupId.Value.Replace("'", "''") + "'", ref nErrorCode, ref strErrorMsg, 0);
             clsDataFetcher.CloseConnection();
             DataView dvUserBankTemplate = dtBankList.DefaultView;
 
@@ -117,14 +110,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
     {
         try
         {
-            Database dbp_dealer;
-            dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
+            Database dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
 
-            
-            string strQuery = string.Empty;
-
-            DataSet dsDefaultBankDetails = new DataSet();
-            dsDefaultBankDetails = dbp_dealer.ExecuteDataSet("stp_GetDefaultBankDetails", this.hUserId.Value, this.hGroupId.Value, strProduct );
+            DataSet dsDefaultBankDetails = dbp_dealer.ExecuteDataSet("stp_GetDefaultBankDetails", this.hUserId.Value, this.hGroupId.Value, strProduct );
 
             string strBankId = string.Empty;
 
@@ -133,10 +121,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 if ( Session["BankList"] != null )
                 {
                     strBankId = Convert.ToString( dsDefaultBankDetails.Tables[0].Rows[0]["sBankId"] );
-                    DataTable dtTable = new DataTable();
                     DataView dvTemp = ((DataTable)Session["BankList"]).DefaultView;
                     dvTemp.RowFilter = "sMasterBankId = '" + strBankId + "'";
-                    dtTable = dvTemp.ToTable();
+                    DataTable dtTable = dvTemp.ToTable();
 
                     if ( dtTable != null && dtTable.Rows.Count > 0 )
                     {
@@ -144,9 +131,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                         Session["PG_DEFAULT_ACCNO"] = Convert.ToString( dsDefaultBankDetails.Tables[0].Rows[0]["sAccountNo"] ) + "#^#" + Convert.ToString( dsDefaultBankDetails.Tables[0].Rows[0]["sCustomerId"] );
                         cmbBankSelection.SelectedValue = strBankId;
                         hidDefaultBank.Value = strBankId;
-                        object sender = null;
-                        EventArgs e = null;
-                        cmbBankSelection_SelectedIndexChanged( sender, e);
+                        cmbBankSelection_SelectedIndexChanged(null, null);
                     }
                     else
                     {
@@ -191,10 +176,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             string strProduct = "0";
 
 
-            Database dbp_dealer;
-            dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
+            Database dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
 
-            DataSet dsBankSettings = new DataSet();
+            DataSet dsBankSettings;
 
             if (this.radAllocateWithdraw.SelectedValue == "Withdraw Funds")
             {
@@ -214,10 +198,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                     dtBankList = new DataTable();
                     dtBankList.Columns.Add(new DataColumn("sBankName", typeof(string)));
                     dtBankList.Columns.Add(new DataColumn("sMasterBankId", typeof(string)));
-                    DataRow drNew = null;
                     foreach (DataRow dr in dtBank.Rows)
                     {
-                        drNew = dtBankList.NewRow();
+                        DataRow drNew = dtBankList.NewRow();
                         drNew["sBankName"] = Convert.ToString(dr["sBankName"]);
                         drNew["sMasterBankId"] = Convert.ToString(dr["sBankId"]);
                         dtBankList.Rows.Add(drNew);
@@ -229,7 +212,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 if (this.Session["BankProductMapping"] != null)
                 {
                     strProduct = ddlWDFrom.Items[ddlWDFrom.SelectedIndex].Value;
-                    DataSet dsBankProductMapping = ((DataSet)this.Session["BankProductMapping"]);
+                    DataSet dsBankProductMapping = (DataSet)this.Session["BankProductMapping"];
                     bool m_bForcedApproval = false;
 
            
@@ -242,7 +225,6 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                     if ( !m_bForcedApproval )
                     {
-                        string strCriteria = string.Empty;
                         string strBanks = string.Empty;
                         dsBankSettings = dbp_dealer.ExecuteDataSet("stp_WAGetUserBankDetails", this.hUserId.Value, this.hGroupId.Value, "", "", strProduct); //fetching only the eligible banks that the corresponding Customer or Group is eligible to withdraw/transfer funds from/to.
                         if (dsBankSettings.Tables.Count > 0 && dsBankSettings.Tables[0].Rows.Count > 0)
@@ -403,12 +385,10 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             DataFetcher dfSQLDB = new DataFetcher(objUser.UserInfo.OMConString);
             DataTable dtFundAllocation = new DataTable();
 
-            string strCommand = "";
             int ierrorCode = 0;
             string sErrorMessage = "";
-            strCommand = " Exec stp_GenerateClientFundsView @sClientId = '" + hUserId.Value.Trim().Replace("'", "''") + "', @sGroupId = '" + hGroupId.Value.Trim().Replace("'", "''") + "'";
-            DataSet dsData;
-            dsData = dfSQLDB.ExecuteDataSet(strCommand, ref ierrorCode, ref sErrorMessage);
+            string strCommand = " Exec stp_GenerateClientFundsView @sClientId = '" + hUserId.Value.Trim().Replace("'", "''") + "', @sGroupId = '" + hGroupId.Value.Trim().Replace("'", "''") + "'";
+            DataSet dsData = dfSQLDB.ExecuteDataSet(strCommand, ref ierrorCode, ref sErrorMessage);
             if (dsData.Tables.Count == 1)
             {
                 dtFundAllocation = dsData.Tables[0];
@@ -444,12 +424,10 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             DataFetcher dfSQLDB = new DataFetcher(objUser.UserInfo.OMConString);
             DataTable dtFundAllocation = new DataTable();
 
-            string strCommand = "";
             int ierrorCode = 0;
             string sErrorMessage = "";
-            strCommand = " Exec stp_GenerateClientFundsView @sClientId = '" + hUserId.Value.Trim().Replace("'", "''") + "', @sGroupId = '" + hGroupId.Value.Trim().Replace("'", "''") + "',@nSQLService = 0, @nPeriodicity = " + nPeriodicity;
-            DataSet dsData;
-            dsData = dfSQLDB.ExecuteDataSet(strCommand, ref ierrorCode, ref sErrorMessage);
+            string strCommand = " Exec stp_GenerateClientFundsView @sClientId = '" + hUserId.Value.Trim().Replace("'", "''") + "', @sGroupId = '" + hGroupId.Value.Trim().Replace("'", "''") + "',@nSQLService = 0, @nPeriodicity = " + nPeriodicity;
+            DataSet dsData = dfSQLDB.ExecuteDataSet(strCommand, ref ierrorCode, ref sErrorMessage);
             if (dsData.Tables.Count == 1)
             {
                 dtFundAllocation = dsData.Tables[0];
@@ -485,8 +463,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             {
                 for (int i = 0; i < e.Row.Cells.Count; i++)
                 {
-                    string name = ResourceManager.GetCultureSpecificNames(e.Row.Cells[i].Text);
-                    e.Row.Cells[i].Text = name;
+                    e.Row.Cells[i].Text = ResourceManager.GetCultureSpecificNames(e.Row.Cells[i].Text);
                 }
             }
 
@@ -658,8 +635,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                 for (int c = 0; c < e.Row.Cells.Count; c++)
                 {
-                    string name = ResourceManager.GetCultureSpecificNames(e.Row.Cells[c].Text);
-                    e.Row.Cells[c].Text = name;
+                    e.Row.Cells[c].Text = ResourceManager.GetCultureSpecificNames(e.Row.Cells[c].Text);
                 }
 
             }
@@ -675,12 +651,12 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
     /// </summary>
     private double GetTradingReserveBalaceAmount(double dblTradingBalanceAmt)
     {
-        string strReserveFromAllocationFundPercentage = ConfigManager.RESERVE_BLOCK_FROM_ALLOCATION_FUND_SETTINGS_PERCENTAGE.ToString().Trim();
-        string strReserveFromAllocationFundAbsolute = ConfigManager.RESERVE_BLOCK_FROM_ALLOCATION_FUND_SETTINGS_ABSOLUTE.ToString().Trim();
+        string strReserveFromAllocationFundPercentage = ConfigManager.RESERVE_BLOCK_FROM_ALLOCATION_FUND_SETTINGS_PERCENTAGE.Trim();
+        string strReserveFromAllocationFundAbsolute = ConfigManager.RESERVE_BLOCK_FROM_ALLOCATION_FUND_SETTINGS_ABSOLUTE.Trim();
         double dblReservePer = 0;
         Int32 nReserveBlockAbsolute = 0;
         double dblReservePerAmt = 0;
-        double dblAvailableBalance = Convert.ToDouble(dblTradingBalanceAmt.ToString().Trim());
+        double dblAvailableBalance = dblTradingBalanceAmt;
 
         if (strReserveFromAllocationFundPercentage.Length != 0)
         {
@@ -714,15 +690,12 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
         bool IUpdateTradingBalance = false;
         try
         {
-            string strCommand = "";
             Int32 iErrorCode = 0;
             string sErrorMessage = "";
-            strCommand = "Exec stp_PGUpdateTradingBalance " + iProductCode + ",'" + hUserId.Value.Trim().Replace("'", "''") + "', " + dblBalanceAmt + ", '" + hGroupId.Value.Trim().Replace("'", "''") + "'";
+            string strCommand = "Exec stp_PGUpdateTradingBalance " + iProductCode + ",'" + hUserId.Value.Trim().Replace("'", "''") + "', " + dblBalanceAmt + ", '" + hGroupId.Value.Trim().Replace("'", "''") + "'";
             if (objUser == null)
                 objUser = SessionManager.GetLoggedinUser;
             DataFetcher dfSQLDB = new DataFetcher(objUser.UserInfo.PGWDBConString);
-            if (objUser == null)
-                objUser = SessionManager.GetLoggedinUser;
             dfSQLDB.ExecuteQuery(strCommand, ref iErrorCode, ref sErrorMessage);
             dfSQLDB.CloseConnection();
             if (iErrorCode == 0)
