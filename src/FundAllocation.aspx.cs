@@ -381,15 +381,15 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
                             for (int i = 1; i <= intFundTransferLoop; i++)
                             {
-                                DataSet dsOTPValidate = dbBGateway.ExecuteDataSet("stp_GetFundAllocationData", objUser.UserId, Uniqueid);
-                                if (dsOTPValidate.Tables.Count > 0 && dsOTPValidate.Tables[0].Rows.Count > 0)
+                                DataSet dsFundAllocationData = dbBGateway.ExecuteDataSet("stp_GetFundAllocationData", objUser.UserId, Uniqueid);
+                                if (dsFundAllocationData.Tables.Count > 0 && dsFundAllocationData.Tables[0].Rows.Count > 0)
                                 {
                                     intTranStatus = 1;
                                     break;
                                 }
-                                if (dsOTPValidate.Tables.Count > 0 && dsOTPValidate.Tables[1].Rows.Count > 0)
+                                if (dsFundAllocationData.Tables.Count > 0 && dsFundAllocationData.Tables[1].Rows.Count > 0)
                                 {
-                                    LogWriter.WriteLog("FundAllocation.aspx", "Fund Withdrawal Message", " ErrorDesc " + Convert.ToString(dsOTPValidate.Tables[1].Rows[0]["sErrorDesc"]), "PG");
+                                    LogWriter.WriteLog("FundAllocation.aspx", "Fund Withdrawal Message", " ErrorDesc " + Convert.ToString(dsFundAllocationData.Tables[1].Rows[0]["sErrorDesc"]), "PG");
                                     break;
                                 }
                                 System.Threading.Thread.Sleep(ConfigManager.PG_FUNDTRANSFER_RESPONSE_SLEEP_INTERVAL);
@@ -536,8 +536,8 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             { objUser = SessionManager.GetLoggedinUser; }
             Balance = Convert.ToDouble(hdbalance.Value);
             double Difference = Balance - Convert.ToDouble(txtWDAmount.Text.Trim());
-            double Balance1 = 0;
-            double Balance4 = 0;
+            double PriorityRemainder = 0;
+            double NextPriorityRemainder = 0;
             if (Difference < 0)// if Fund amount is more than total balance then priority is checked
             {
                 string blnPage = "Y";
@@ -552,10 +552,10 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                         if (ddlWDFrom.SelectedValue != dtPriority.Rows[i]["nProductCode"].ToString().Trim())
                         {
                             int intProductCode = Convert.ToInt32(dtPriority.Rows[i]["nProductCode"]);
-                            double Balance2 = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode, currentGroup);
-                            Balance2 = Balance2 / 100;
-                            Balance1 = Balance2 + Difference;
-                            if (Balance1 >= 0)
+                            double PriorityBalance = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode, currentGroup);
+                            PriorityBalance = PriorityBalance / 100;
+                            PriorityRemainder = PriorityBalance + Difference;
+                            if (PriorityRemainder >= 0)
                             {
                                 //if selected product is exchange then only one entry in exchange is done
                                 if (intProductCode == 1 || ddlWDFromInt == 1)
@@ -655,11 +655,11 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                 if (ddlWDFrom.SelectedValue == dtPriority.Rows[i + 1]["nProductCode"].ToString()) //This if current  balance is 0
                                     i++;
 
-                                int intProductCode1 = Convert.ToInt32(dtPriority.Rows[i + 1]["nProductCode"].ToString());
-                                double Balance3 = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intProductCode1, currentGroup);
-                                Balance3 = Balance3 / 100;
-                                Balance4 = Balance3 + Balance1;
-                                if (Balance4 >= 0)
+                                int intNextProductCode = Convert.ToInt32(dtPriority.Rows[i + 1]["nProductCode"].ToString());
+                                double NextPriorityBalance = OMSFundAllocation.ProductBalance(strConnectionString, currentUser, intNextProductCode, currentGroup);
+                                NextPriorityBalance = NextPriorityBalance / 100;
+                                NextPriorityRemainder = NextPriorityBalance + PriorityRemainder;
+                                if (NextPriorityRemainder >= 0)
                                 {
                                     double fundAmount1;
                                     double fundAmount2;
@@ -668,40 +668,40 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                                         fundAmount1 = -1 * Balance;
                                         if (intProductCode == 2)
                                         {
-                                            fundAmount2 = -1 * Balance2;
-                                            fundAmount = Balance1;
+                                            fundAmount2 = -1 * PriorityBalance;
+                                            fundAmount = PriorityRemainder;
                                         }
                                         else
                                         {
-                                            fundAmount2 = Balance1;
-                                            fundAmount = -1 * Balance2;
+                                            fundAmount2 = PriorityRemainder;
+                                            fundAmount = -1 * PriorityBalance;
                                         }
                                     }
                                     else if (intProductCode == 1)
                                     {
-                                        fundAmount1 = -1 * Balance2;
+                                        fundAmount1 = -1 * PriorityBalance;
                                         if (ddlWDFromInt == 2)
                                         {
                                             fundAmount2 = -1 * Balance;
-                                            fundAmount = Balance1;
+                                            fundAmount = PriorityRemainder;
                                         }
                                         else
                                         {
-                                            fundAmount2 = Balance1;
+                                            fundAmount2 = PriorityRemainder;
                                             fundAmount = -1 * Balance;
                                         }
                                     }
                                     else
                                     {
-                                        fundAmount1 = Balance1;
+                                        fundAmount1 = PriorityRemainder;
                                         if (ddlWDFromInt == 2)
                                         {
                                             fundAmount2 = -1 * Balance;
-                                            fundAmount = -1 * Balance2;
+                                            fundAmount = -1 * PriorityBalance;
                                         }
                                         else
                                         {
-                                            fundAmount2 = -1 * Balance2;
+                                            fundAmount2 = -1 * PriorityBalance;
                                             fundAmount = -1 * Balance;
                                         }
                                     }

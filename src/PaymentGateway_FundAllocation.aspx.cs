@@ -110,9 +110,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
     {
         try
         {
-            Database dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
+            Database dbWebAdmin = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
 
-            DataSet dsDefaultBankDetails = dbp_dealer.ExecuteDataSet("stp_GetDefaultBankDetails", this.hUserId.Value, this.hGroupId.Value, strProduct );
+            DataSet dsDefaultBankDetails = dbWebAdmin.ExecuteDataSet("stp_GetDefaultBankDetails", this.hUserId.Value, this.hGroupId.Value, strProduct );
 
             string strBankId = string.Empty;
 
@@ -176,14 +176,14 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             string strProduct = "0";
 
 
-            Database dbp_dealer = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
+            Database dbWebAdmin = DatabaseFactory.CreateDatabase(GenericBLConfigManager.WEBADMIN_CONN_STRING, true);
 
             DataSet dsBankSettings;
 
             if (this.radAllocateWithdraw.SelectedValue == "Withdraw Funds")
             {
 
-                dsBankSettings = dbp_dealer.ExecuteDataSet("stp_GetUserBankDetailsForPG", this.hUserId.Value, "", hGroupId.Value);
+                dsBankSettings = dbWebAdmin.ExecuteDataSet("stp_GetUserBankDetailsForPG", this.hUserId.Value, "", hGroupId.Value);
 
                 if (dsBankSettings != null && dsBankSettings.Tables.Count > 0)
                 {
@@ -213,7 +213,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 {
                     strProduct = ddlWDFrom.Items[ddlWDFrom.SelectedIndex].Value;
                     DataSet dsBankProductMapping = (DataSet)this.Session["BankProductMapping"];
-                    bool m_bForcedApproval = false;
+                    bool bForcedApproval = false;
 
            
                     DataView dvProductMaster = ((DataTable)this.Session["ProductMaster"]).DefaultView;
@@ -223,10 +223,10 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                     DataView dvBankProductMapping = dsBankProductMapping.Tables[1].DefaultView;
                     string strBankCriteria = string.Empty;
 
-                    if ( !m_bForcedApproval )
+                    if ( !bForcedApproval )
                     {
                         string strBanks = string.Empty;
-                        dsBankSettings = dbp_dealer.ExecuteDataSet("stp_WAGetUserBankDetails", this.hUserId.Value, this.hGroupId.Value, "", "", strProduct); //fetching only the eligible banks that the corresponding Customer or Group is eligible to withdraw/transfer funds from/to.
+                        dsBankSettings = dbWebAdmin.ExecuteDataSet("stp_WAGetUserBankDetails", this.hUserId.Value, this.hGroupId.Value, "", "", strProduct); //fetching only the eligible banks that the corresponding Customer or Group is eligible to withdraw/transfer funds from/to.
                         if (dsBankSettings.Tables.Count > 0 && dsBankSettings.Tables[0].Rows.Count > 0)
                         {
                             foreach (DataRow dr in dsBankSettings.Tables[0].Rows)
@@ -687,7 +687,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
 
     protected bool UpdateTradingBalance(double dblBalanceAmt, Int32 iProductCode)
     {
-        bool IUpdateTradingBalance = false;
+        bool bUpdateTradingBalance = false;
         try
         {
             Int32 iErrorCode = 0;
@@ -700,11 +700,11 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
             dfSQLDB.CloseConnection();
             if (iErrorCode == 0)
             {
-                IUpdateTradingBalance = true;
+                bUpdateTradingBalance = true;
             }
             else
             {
-                IUpdateTradingBalance = false;
+                bUpdateTradingBalance = false;
                 LogWriter.WriteLog("FundAllocation.aspx", "UpdateTradingBalance", sErrorMessage.Trim(), "PG");
             }
             if (objUser.OdinUser)
@@ -714,7 +714,7 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
                 dfSQLDB.CloseConnection();
                 if (iErrorCode != 0)
                 {
-                    IUpdateTradingBalance = false;
+                    bUpdateTradingBalance = false;
                     LogWriter.WriteLog("FundAllocation.aspx", "UpdateTradingBalance", sErrorMessage.Trim(), "PG");
                 }
             }
@@ -722,9 +722,9 @@ public partial class PaymentGateway_FundAllocation : FT.PaymentGateway.BasePage,
         catch (Exception exc)
         {
 
-            IUpdateTradingBalance = false;
+            bUpdateTradingBalance = false;
             LogWriter.WriteLog("FundAllocation.aspx", "UpdateTradingBalance", exc.ToString(), "PG");
         }
-        return IUpdateTradingBalance;
+        return bUpdateTradingBalance;
     }
 }
